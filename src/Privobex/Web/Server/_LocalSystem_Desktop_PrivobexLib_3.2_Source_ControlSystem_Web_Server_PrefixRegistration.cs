@@ -166,10 +166,12 @@ namespace Privobex.Web.Server
                     {
                         retVal = NativeMethods.HttpDeleteServiceConfiguration(IntPtr.Zero, HTTP_SERVICE_CONFIG_ID.HttpServiceConfigUrlAclInfo, pInputConfigInfo, Marshal.SizeOf(set), IntPtr.Zero);
                         // The second set runs only if the delete succeeded. Any other non-zero
-                        // result is left in retVal and not raised.
+                        // result is raised below.
                         if (retVal == 0)
                             retVal = NativeMethods.HttpSetServiceConfiguration(IntPtr.Zero, HTTP_SERVICE_CONFIG_ID.HttpServiceConfigUrlAclInfo, pInputConfigInfo, Marshal.SizeOf(set), IntPtr.Zero);
                     }
+                    if (retVal != 0)
+                        throw new Win32Exception((int)retVal);
                 }
                 finally
                 {

@@ -50,7 +50,7 @@ namespace Privobex.Web.Server
 
         /// <summary>
         /// The prefixes go into a new list, but the prefix objects are shared, which is fine
-        /// because they are immutable. Event subscribers are not copied.
+        /// because they are immutable. Event subscribers are copied too.
         /// </summary>
         internal WebServerConfiguration Clone()
         {
@@ -58,7 +58,8 @@ namespace Privobex.Web.Server
             {
                 VirtualPath = this.VirtualPath,
                 PhysicalPath = this.PhysicalPath,
-                UseDefaultPages = this.UseDefaultPages
+                UseDefaultPages = this.UseDefaultPages,
+                SelectAuthenticationSchemeEvent = this.SelectAuthenticationSchemeEvent
             };
 
             foreach (var p in this.Prefixes)
@@ -75,7 +76,7 @@ namespace Privobex.Web.Server
             /// slash. Paths, https and IPv6 literals are rejected.
             /// </summary>
             private static readonly Regex parser =
-                new Regex(@"^http://(?<host>[^:]+)(:(?<port>\d+))?/?$",
+                new Regex(@"^http://(?<host>[^:/]+)(:(?<port>\d+))?/?$",
                     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
             public WebServerPrefix()

@@ -1,6 +1,4 @@
 using System.Web.Security;
-using Privobex.Security;
-using Privobex.Web.Handlers.Hooks;
 using System.Web;
 using Privobex.ExecutionEngine.Executer;
 

@@ -1,0 +1,10 @@
+namespace Privobex.Web.ClientResources.Resources
+{
+    /// <summary>
+    /// The version of client resources to serve.
+    /// </summary>
+    public enum ResourceVersion
+    {
+        Latest
+    }
+}
