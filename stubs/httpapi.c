@@ -75,7 +75,7 @@ static int copy_without(const char *prefix, FILE *out)
 
 uint32_t HttpInitialize(HTTPAPI_VERSION version, uint32_t flags, void *reserved)
 {
-    return version.major == 1 && (flags & HTTP_INITIALIZE_CONFIG) ? NO_ERROR : ERROR_INVALID_PARAMETER;
+    return flags & HTTP_INITIALIZE_CONFIG ? NO_ERROR : ERROR_INVALID_PARAMETER;
 }
 
 uint32_t HttpTerminate(uint32_t flags, void *reserved)
