@@ -84,9 +84,10 @@ namespace Privobex.Web.Server
             string path = Uri.UnescapeDataString(url.AbsolutePath).TrimStart('/');
             path = path.Length > this.VirtualPath.Length ? path.Substring(this.VirtualPath.Length).TrimStart('/') : string.Empty;
 
-            string root = Path.GetFullPath(this.configuration.PhysicalPath);
+            // The separator ends the root, so that a sibling folder whose name starts alike is outside it.
+            string root = Path.GetFullPath(this.configuration.PhysicalPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string full = Path.GetFullPath(Path.Combine(root, path));
-            if (!full.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+            if (!full.StartsWith(root, StringComparison.Ordinal))
                 return null;
             if (File.Exists(full))
                 return full;
