@@ -151,7 +151,7 @@ namespace Privobex.Web.Server
 
                 // The native call takes a pointer, so the set structure is copied into unmanaged
                 // memory. Its string fields become native strings there, and the finally block
-                // frees the block.
+                // frees them and then the block.
                 IntPtr pInputConfigInfo = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(HTTP_SERVICE_CONFIG_URLACL_SET)));
                 try
                 {
@@ -175,6 +175,7 @@ namespace Privobex.Web.Server
                 }
                 finally
                 {
+                    Marshal.DestroyStructure(pInputConfigInfo, typeof(HTTP_SERVICE_CONFIG_URLACL_SET));
                     Marshal.FreeCoTaskMem(pInputConfigInfo);
                 }
             }
@@ -199,6 +200,7 @@ namespace Privobex.Web.Server
                 }
                 finally
                 {
+                    Marshal.DestroyStructure(pInputConfigInfo, typeof(HTTP_SERVICE_CONFIG_URLACL_SET));
                     Marshal.FreeCoTaskMem(pInputConfigInfo);
                 }
             }
