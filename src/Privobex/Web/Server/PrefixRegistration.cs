@@ -193,10 +193,9 @@ namespace Privobex.Web.Server
                 {
                     Marshal.StructureToPtr(set, pInputConfigInfo, false);
 
-                    int inputConfigInfoSize = Marshal.SizeOf(set);
                     // The return code is ignored, so deleting a prefix that was never reserved
                     // passes silently.
-                    NativeMethods.HttpDeleteServiceConfiguration(IntPtr.Zero, HTTP_SERVICE_CONFIG_ID.HttpServiceConfigUrlAclInfo, pInputConfigInfo, inputConfigInfoSize, IntPtr.Zero);
+                    NativeMethods.HttpDeleteServiceConfiguration(IntPtr.Zero, HTTP_SERVICE_CONFIG_ID.HttpServiceConfigUrlAclInfo, pInputConfigInfo, Marshal.SizeOf(set), IntPtr.Zero);
                 }
                 finally
                 {
@@ -301,8 +300,7 @@ namespace Privobex.Web.Server
             dacl.AddAccess(AccessControlType.Allow, userIdentifier, GENERIC_EXECUTE, InheritanceFlags.None, PropagationFlags.None);
             CommonSecurityDescriptor csd = new CommonSecurityDescriptor(false, false, ControlFlags.OwnerDefaulted | ControlFlags.GroupDefaulted | ControlFlags.DiscretionaryAclPresent, null, null, null, dacl);
             // Only the DACL section is emitted, since the reservation needs no owner or group.
-            string sddl = csd.GetSddlForm(AccessControlSections.Access);
-            return sddl;
+            return csd.GetSddlForm(AccessControlSections.Access);
         }
 
         #endregion
